@@ -1163,6 +1163,7 @@ namespace com.jalrera.mposapi
             public Integrate()
             {
                 this.proto = com.jalrera.mposapi.comm.Proto.getInstance();
+                this.cfg = ConfigManager.getInstance();
             }
 
             public void downloadCAPK(com.jalrera.mposapi.model.EMV_CAPK capk)
@@ -1478,8 +1479,6 @@ namespace com.jalrera.mposapi
             {
                 com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
                 byte[] data = new byte[] { };
-                // cfg is never assigned in this class, so this line requires cfg to have been set
-                // beforehand, or it throws NullReferenceException.
                 int originalTimeout = cfg.receiveTimeout;
                 try
                 {

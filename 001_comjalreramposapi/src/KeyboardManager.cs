@@ -8,7 +8,7 @@ namespace com.jalrera.mposapi
     /// Keypad, backlight, lock and key sound commands. Text is converted using the encoding field,
     /// gb2312 by default.
     /// </summary>
-    class KeyboardManager
+    public class KeyboardManager
     {
         ///**
 // * °´¼üÖµ
@@ -325,7 +325,7 @@ namespace com.jalrera.mposapi
 
 		try 
         {
-			proto.sendRecv(Cmd.CmdType.KBD_LOCK, sd, code, res);
+			proto.sendRecv(Cmd.CmdType.KBD_CHECK, sd, code, res);
         } 
         catch 
         {

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using com.jalrera.mposapi.model;
 using com.jalrera.mposapi;
-using com.jalrera.mposapi.util;
 using System.Collections.Generic;
 using System.IO.Ports;
 using Microsoft.Win32;
