@@ -87,7 +87,7 @@ public class LinkTests
     }
 
     [Fact]
-    public void BadReplyIsNakedAndTheNextGoodCopyAccepted()
+    public async Task BadReplyIsNakedAndTheNextGoodCopyAccepted()
     {
         using (Peer peer = new Peer())
         {
@@ -101,12 +101,12 @@ public class LinkTests
             Assert.Equal(NAK, peer.ReadByte());
             peer.Write(reply);
             Assert.Equal(ACK, peer.ReadByte());
-            Assert.Equal("20261214093000", call.Result);
+            Assert.Equal("20261214093000", await call);
         }
     }
 
     [Fact]
-    public void NakedRequestIsSentAgainUntilTheTriesRunOut()
+    public async Task NakedRequestIsSentAgainUntilTheTriesRunOut()
     {
         using (Peer peer = new Peer())
         {
@@ -117,7 +117,7 @@ public class LinkTests
             peer.Write(ACK);
             peer.Write(Reply(Cmd.CmdType.BASE_BEEP, 0, 0, 0, 0));
             Assert.Equal(ACK, peer.ReadByte());
-            call.Wait();
+            await call;
 
             call = Task.Run(() => new BaseSystemManager().beep());
             for (int i = 0; i < 3; i++)
@@ -125,14 +125,14 @@ public class LinkTests
                 Assert.Equal(first, peer.ReadFrame());
                 peer.Write(NAK);
             }
-            ProtoException e = Assert.Throws<ProtoException>(() => call.GetAwaiter().GetResult());
+            ProtoException e = await Assert.ThrowsAsync<ProtoException>(() => call);
             Assert.Equal(ProtoException.PROTO_ERR_NAKED, e.exceptionCode);
             Assert.Equal(-1, peer.ReadByte());
         }
     }
 
     [Fact]
-    public void ThreeBadRepliesEndInProtoExceptionWithTheLinkClosed()
+    public async Task ThreeBadRepliesEndInProtoExceptionWithTheLinkClosed()
     {
         using (Peer peer = new Peer())
         {
@@ -145,7 +145,7 @@ public class LinkTests
             peer.Write(bad);
             Assert.Equal(NAK, peer.ReadByte());
             peer.Write(bad);
-            ProtoException e = Assert.Throws<ProtoException>(() => call.GetAwaiter().GetResult());
+            ProtoException e = await Assert.ThrowsAsync<ProtoException>(() => call);
             Assert.Equal(ProtoException.PROTO_ERR_CHKSUM, e.exceptionCode);
             Assert.Equal(-1, peer.ReadByte());
         }
