@@ -25,12 +25,7 @@ public class LinkTests
         public Peer()
         {
             listener.Start();
-            Comm.getInstance().close();
-            ConfigManager cfg = ConfigManager.getInstance();
-            cfg.commType = "ip";
-            cfg.serverAddr = "127.0.0.1";
-            cfg.serverPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            cfg.receiveTimeout = Comm.READ_TIMEOUT_DEFAULT;
+            Terminal.PointAt(((IPEndPoint)listener.LocalEndpoint).Port);
         }
 
         public byte[] ReadFrame()

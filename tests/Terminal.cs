@@ -29,24 +29,26 @@ class Terminal : IDisposable
         });
         process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
         process.BeginOutputReadLine();
-        string listening = WaitFor(l => l.StartsWith("listening on "));
+        PointAt(int.Parse(WaitForLine(l => l.StartsWith("listening on "), 0).Substring("listening on ".Length)));
+    }
+
+    /// <summary>
+    /// Drops the link and points ConfigManager at a loopback port over "ip".
+    /// </summary>
+    public static void PointAt(int port)
+    {
         Comm.getInstance().close();
         ConfigManager cfg = ConfigManager.getInstance();
         cfg.commType = "ip";
         cfg.serverAddr = "127.0.0.1";
-        cfg.serverPort = int.Parse(listening.Substring("listening on ".Length));
+        cfg.serverPort = port;
         cfg.receiveTimeout = Comm.READ_TIMEOUT_DEFAULT;
-    }
-
-    public string WaitFor(Func<string, bool> match)
-    {
-        return Lines(match, 0);
     }
 
     /// <summary>
     /// Waits for the n-th line that matches and returns it.
     /// </summary>
-    string Lines(Func<string, bool> match, int n)
+    string WaitForLine(Func<string, bool> match, int n)
     {
         for (int i = 0; i < 100; i++)
         {
@@ -67,7 +69,7 @@ class Terminal : IDisposable
     /// </summary>
     public string[] Exchange(string cmd, int n = 0)
     {
-        return Lines(l => l.StartsWith(cmd + " ") && l.Contains(" -> "), n).Split(' ');
+        return WaitForLine(l => l.StartsWith(cmd + " ") && l.Contains(" -> "), n).Split(' ');
     }
 
     /// <summary>
@@ -83,7 +85,7 @@ class Terminal : IDisposable
     /// </summary>
     public string Answer(string cmd, string cb, int n = 0)
     {
-        return Lines(l => l.StartsWith(cmd + " > " + cb + " "), n).Split(' ')[5];
+        return WaitForLine(l => l.StartsWith(cmd + " > " + cb + " "), n).Split(' ')[5];
     }
 
     /// <summary>
