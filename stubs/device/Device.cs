@@ -119,7 +119,10 @@ class Device
         {
             byte[] key;
             if (!keys.TryGetValue(req[0] * 256 + req[1], out key))
-                return new Reply { code = 1, payload = new byte[0] };
+            {
+                reply.code = 1;
+                return reply;
+            }
             TripleDES des = TripleDES.Create();
             des.Mode = CipherMode.ECB;
             des.Padding = PaddingMode.None;
