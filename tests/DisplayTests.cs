@@ -83,7 +83,6 @@ public class DisplayTests
             KeyboardManager kb = new KeyboardManager();
             Assert.Equal(KeyboardManager.KEY1, kb.kbGetkey(5));
             Assert.Equal("00000005", t.Request("KBD_GET_KEY"));
-            Assert.Equal(10000, ConfigManager.getInstance().receiveTimeout);
             byte[] status = new byte[1];
             Assert.Equal("1234", kb.kbGetString(1, 4, 6, 0, 2, "12", status));
             Assert.Equal("01040600000002023132", t.Request("KBD_GET_STRING"));

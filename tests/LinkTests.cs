@@ -147,6 +147,24 @@ public class LinkTests
     }
 
     [Fact]
+    public async Task KbGetkeyWaitsItsSecondsBeyondTheLinkTimeoutAndRestoresIt()
+    {
+        using (Peer peer = new Peer())
+        {
+            ConfigManager.getInstance().receiveTimeout = 500;
+            Task<int> call = Task.Run(() => new KeyboardManager().kbGetkey(2));
+            peer.ReadFrame();
+            peer.Write(ACK);
+            await Task.Delay(1000);
+            peer.Write(Reply(Cmd.CmdType.KBD_GET_KEY, 0, 0, 0, 0, 0x31));
+            Assert.Equal(ACK, peer.ReadByte());
+            Assert.Equal(KeyboardManager.KEY1, await call);
+            Assert.Equal(500, ConfigManager.getInstance().receiveTimeout);
+            ConfigManager.getInstance().receiveTimeout = Comm.READ_TIMEOUT_DEFAULT;
+        }
+    }
+
+    [Fact]
     public void SavedSettingsAreReadBackByANewInstance()
     {
         ConfigManager cfg = ConfigManager.getInstance();

@@ -64,8 +64,7 @@ namespace com.jalrera.mposapi
 		// each other's values.
 		ConfigManager config = ConfigManager.getInstance();
 		int oldtimeout = config.receiveTimeout;
-		// The timeout is added exactly as given, without scaling.
-		config.receiveTimeout += (timeout ); // ¶¯Ì¬ÐÞ¸ÄÊôÐÔ£¬²»ÔÚÅäÖÃÎÄ¼þÊµÊ±ÉúÐ§
+		config.receiveTimeout += (timeout * 1000); // ¶¯Ì¬ÐÞ¸ÄÊôÐÔ£¬²»ÔÚÅäÖÃÎÄ¼þÊµÊ±ÉúÐ§
 
 		try 
 		{
