@@ -6,7 +6,7 @@ using System.Threading;
 
 /// <summary>
 /// TMKGenerator started the way its start script does, driven with xdotool under the X display
-/// the tests run in.
+/// the tests run in. It runs in a process group of its own, which Dispose ends by its id.
 /// </summary>
 class Gui : IDisposable
 {
@@ -16,7 +16,7 @@ class Gui : IDisposable
 
     public Gui(string command = null)
     {
-        script = Process.Start(new ProcessStartInfo("bash", "-c \"exec " + (command ?? "stubs/usbserial/start-tmkgenerator.sh") + " >/dev/null 2>&1\"")
+        script = Process.Start(new ProcessStartInfo("setsid", "bash -c \"exec " + (command ?? "stubs/usbserial/start-tmkgenerator.sh") + " >/dev/null 2>&1\"")
         {
             UseShellExecute = false,
             WorkingDirectory = Root,
@@ -101,7 +101,7 @@ class Gui : IDisposable
 
     public void Dispose()
     {
-        Run("pkill", "-f bin/Debug/net48/TMKGenerator.exe");
+        Run("kill", "-TERM -- -" + script.Id);
         script.WaitForExit(10000);
         File.Delete(log);
     }
