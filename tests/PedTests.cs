@@ -90,10 +90,12 @@ public class PedTests
 
             byte[] plain = new byte[4];
             byte[] keyInfo = new byte[128];
-            ped.pedRsaRecover(2, Bytes("0A0B0C0D"), plain, keyInfo);
+            PedManager.RsaRecoverOutput recovered = ped.pedRsaRecover(2, Bytes("0A0B0C0D"), plain, keyInfo);
             Assert.Equal("02000000040A0B0C0D", t.Request("PED_RSA_RECOVER"));
             Assert.Equal("01020304", Terminal.Hex(plain));
             Assert.Equal(0xEE, keyInfo[127]);
+            Assert.Equal("01020304", Terminal.Hex(recovered.pucData));
+            Assert.Equal(0xEE, recovered.pucKeyInfo[127]);
         }
     }
 
@@ -114,21 +116,24 @@ public class PedTests
             Assert.Equal("02", t.Request("PED_DUKPT_INCREASE_KSN"));
 
             byte[] ksn = new byte[10], pinBlock = new byte[8];
-            ped.pedGetPinDukpt(1, "4", Bytes("123456789012"), ksn, pinBlock, 0, 1000);
+            PedManager.PinDukptOutput pin = ped.pedGetPinDukpt(1, "4", Bytes("123456789012"), ksn, pinBlock, 0, 1000);
             Assert.Equal("010134" + "06123456789012" + "00" + "000003E8", t.Request("PED_DUKPT_GET_PIN"));
             Assert.Equal("D1D2D3D4D5D6D7D8", Terminal.Hex(pinBlock));
             Assert.Equal(KSN, Terminal.Hex(ksn));
+            Assert.Equal("D1D2D3D4D5D6D7D8" + KSN, Terminal.Hex(pin.pinBlockOut) + Terminal.Hex(pin.ksnOut));
 
             byte[] mac = new byte[8];
-            ped.pedGetMacDukpt(1, Bytes("0011223344556677"), 8, mac, ksn, PedManager.PED_MAC_MODE_1);
+            PedManager.MacDukptOutput macOut = ped.pedGetMacDukpt(1, Bytes("0011223344556677"), 8, mac, ksn, PedManager.PED_MAC_MODE_1);
             Assert.Equal("0100080011223344556677" + "01", t.Request("PED_DUKPT_GET_MAC"));
             Assert.Equal("E1E2E3E4E5E6E7E8", Terminal.Hex(mac));
+            Assert.Equal("E1E2E3E4E5E6E7E8" + KSN, Terminal.Hex(macOut.macOut) + Terminal.Hex(macOut.ksnOut));
 
             byte[] data = new byte[8];
-            ped.pedDukptDes(1, PedManager.PED_DUKPT_DES_WITH_DES_KEY, new byte[8], 8, Bytes("0011223344556677"), data, ksn, PedManager.PED_DUKPT_DES_CBC_ENCRYPTION);
+            PedManager.DukptDesOutput des = ped.pedDukptDes(1, PedManager.PED_DUKPT_DES_WITH_DES_KEY, new byte[8], 8, Bytes("0011223344556677"), data, ksn, PedManager.PED_DUKPT_DES_CBC_ENCRYPTION);
             Assert.Equal("0101" + "0000000000000000" + "0008" + "0011223344556677" + "03", t.Request("PED_DUKPT_DES"));
             Assert.Equal("F1F2F3F4F5F6F7F8", Terminal.Hex(data));
             Assert.Equal(KSN, Terminal.Hex(ksn));
+            Assert.Equal("F1F2F3F4F5F6F7F8" + KSN, Terminal.Hex(des.dataOut) + Terminal.Hex(des.ksnOut));
         }
     }
 }

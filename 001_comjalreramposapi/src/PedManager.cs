@@ -522,9 +522,11 @@ namespace com.jalrera.mposapi
                 // plus 128. Any other length throws, even with response code 0.
                 if (code.code == 0 && recvLen - 128 == pucDataIn.Length)
                 {
-                    // The result is written into the caller's pucDataOut, not into the returned
+                    // The result is written into the caller's pucDataOut and into the returned
                     // object, so pucDataOut must hold at least the input length.
                     Array.Copy(data, 0, pucDataOut, 0, pucDataIn.Length);
+                    Array.Copy(data, 0, rsaRecoverOutput.pucData, 0, pucDataIn.Length);
+                    Array.Copy(data, pucDataIn.Length, rsaRecoverOutput.pucKeyInfo, 0, 128);
                     if (pucKeyInfoOut != null)
                         Array.Copy(data, pucDataIn.Length, pucKeyInfoOut, 0, 128);
                     return rsaRecoverOutput;
@@ -767,8 +769,8 @@ namespace com.jalrera.mposapi
             ConfigManager config = ConfigManager.getInstance();
             int receiveTimeout = config.receiveTimeout;
             config.receiveTimeout += TimeoutMs;
-            // The returned object keeps its zeroed buffers; the results go only into the
-            // PinBlockOut and KsnOut arguments.
+            // The results go into the returned object and into the PinBlockOut and KsnOut
+            // arguments.
             PinDukptOutput pinDukptOut = new PinDukptOutput();
             try
             {
@@ -787,6 +789,8 @@ namespace com.jalrera.mposapi
                 // PinBlockOut needs at least 8 bytes and KsnOut at least 10.
                 Array.Copy(out1, 0, PinBlockOut, 0, 8);
                 Array.Copy(out1, 8, KsnOut, 0, 10);
+                Array.Copy(out1, 0, pinDukptOut.pinBlockOut, 0, 8);
+                Array.Copy(out1, 8, pinDukptOut.ksnOut, 0, 10);
                 return pinDukptOut;
             }
 
@@ -833,8 +837,7 @@ namespace com.jalrera.mposapi
 
             byte[] revBuf = new byte[8 + 10];
 
-            // The returned object stays empty; the MAC and KSN are written only into MacOut and
-            // KsnOut.
+            // The MAC and KSN are written into the returned object and into MacOut and KsnOut.
             MacDukptOutput macDukptOut = new MacDukptOutput();
 
             try
@@ -849,6 +852,8 @@ namespace com.jalrera.mposapi
             {
                 Array.Copy(revBuf, 0, MacOut, 0, 8);
                 Array.Copy(revBuf, 8, KsnOut, 0, 10);
+                Array.Copy(revBuf, 0, macDukptOut.macOut, 0, 8);
+                Array.Copy(revBuf, 8, macDukptOut.ksnOut, 0, 10);
                 return macDukptOut;
             }
 
@@ -973,7 +978,8 @@ namespace com.jalrera.mposapi
                 int datalen = revBuf[0] << 8 | (revBuf[1] & 0xFF);
                 Array.Copy(revBuf, 2, DataOut, 0, datalen);
                 Array.Copy(revBuf, 2 + datalen, KsnOut, 0, 10);
-                // dukptOut is sized but never filled; the results go only into DataOut and KsnOut.
+                Array.Copy(revBuf, 2, dukptOut.dataOut, 0, datalen);
+                Array.Copy(revBuf, 2 + datalen, dukptOut.ksnOut, 0, 10);
                 return dukptOut;
             }
 
