@@ -165,6 +165,28 @@ public class LinkTests
     }
 
     [Fact]
+    public async Task PinEntryWithTimeoutMinusOneWaitsUntilTheTerminalAnswers()
+    {
+        using (Peer peer = new Peer())
+        {
+            ConfigManager.getInstance().receiveTimeout = 500;
+            Task<byte[]> pinBlock = Task.Run(() => new PedManager().pedGetPinBlock(1, "4", new byte[0], 0, -1));
+            Task<byte[]> plainPin = pinBlock.ContinueWith(t => new PedManager().pedVerifyPlainPin(1, "4", 0, -1));
+            foreach (Cmd.CmdType cmd in new[] { Cmd.CmdType.PED_MS_GET_PIN, Cmd.CmdType.PED_ICC_VERIFY_PLAIN_PIN })
+            {
+                peer.ReadFrame();
+                peer.Write(ACK);
+                await Task.Delay(1000);
+                peer.Write(Reply(cmd, 0, 0, 0, 0, 0x90, 0));
+                Assert.Equal(ACK, peer.ReadByte());
+            }
+            Assert.Equal(new byte[] { 0x90, 0 }, await plainPin);
+            Assert.Equal(500, ConfigManager.getInstance().receiveTimeout);
+            ConfigManager.getInstance().receiveTimeout = Comm.READ_TIMEOUT_DEFAULT;
+        }
+    }
+
+    [Fact]
     public void SavedSettingsAreReadBackByANewInstance()
     {
         ConfigManager cfg = ConfigManager.getInstance();

@@ -292,9 +292,8 @@ namespace com.jalrera.mposapi
             ConfigManager config = ConfigManager.getInstance();
             int receiveTimeout = config.receiveTimeout;
             // The receive wait is extended by the keypad timeout so the link does not time out
-            // while the user types. A value of -1 shortens it by one millisecond instead of making
-            // it unlimited.
-            config.receiveTimeout += TimeoutMs;
+            // while the user types. A value of -1 makes it unlimited.
+            config.receiveTimeout = TimeoutMs == -1 ? -1 : receiveTimeout + TimeoutMs;
             try
             {
                 proto.sendRecv(Cmd.CmdType.PED_ICC_VERIFY_PLAIN_PIN, sendData, code, Sw12);
@@ -701,7 +700,7 @@ namespace com.jalrera.mposapi
             ConfigManager config = ConfigManager.getInstance();
             int receiveTimeout = config.receiveTimeout;
             // Extends the link timeout by the PIN entry time; it is restored in finally.
-            config.receiveTimeout += TimeOutMs;
+            config.receiveTimeout = TimeOutMs == -1 ? -1 : receiveTimeout + TimeOutMs;
             try
             {
                 proto.sendRecv(Cmd.CmdType.PED_MS_GET_PIN, sendData, code, PinBlock);
@@ -768,7 +767,7 @@ namespace com.jalrera.mposapi
 
             ConfigManager config = ConfigManager.getInstance();
             int receiveTimeout = config.receiveTimeout;
-            config.receiveTimeout += TimeoutMs;
+            config.receiveTimeout = TimeoutMs == -1 ? -1 : receiveTimeout + TimeoutMs;
             // The results go into the returned object and into the PinBlockOut and KsnOut
             // arguments.
             PinDukptOutput pinDukptOut = new PinDukptOutput();
@@ -892,7 +891,7 @@ namespace com.jalrera.mposapi
 
             ConfigManager config = ConfigManager.getInstance();
             int receiveTimeout = config.receiveTimeout;
-            config.receiveTimeout += TimeoutMs;
+            config.receiveTimeout = TimeoutMs == -1 ? -1 : receiveTimeout + TimeoutMs;
             try
             {
                 proto.sendRecv(Cmd.CmdType.PED_ICC_VERIFY_CIPHER_PIN, sendData, code, Sw12);

@@ -178,8 +178,8 @@ namespace com.jalrera.mposapi.comm
             if (cpType.Equals("ip"))
             {
                 // Timeout is reapplied on every call so a changed receiveTimeout takes effect
-                // without reconnecting.
-                client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, cfg.receiveTimeout);
+                // without reconnecting; -1 waits without limit.
+                client.ReceiveTimeout = cfg.receiveTimeout;
                 while (recvLen < exp)
                 {
                     try
