@@ -8,7 +8,7 @@ public class ErrorTests
     {
         T e = Assert.Throws<T>(() => call());
         Assert.Equal(mapped, code(e));
-        Assert.Equal(message + string.Format("({0:d}, -0x{1:x})", mapped, mapped), e.Message);
+        Assert.Equal(message + string.Format("({0:d}, -0x{1:x})", mapped, -mapped), e.Message);
         e = Assert.Throws<T>(() => call());
         Assert.Equal(-65535, code(e));
         Assert.StartsWith("Unsupported function(-65535,", e.Message);

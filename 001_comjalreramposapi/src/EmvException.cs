@@ -10,7 +10,7 @@ namespace com.jalrera.mposapi
 	{
 		public int exceptionCode;
 
-		public EmvException(int code) : base(EmvManager.retCode2String(code) + string.Format("({0:d}, -0x{1:x})", code, code))
+		public EmvException(int code) : base(EmvManager.retCode2String(code) + string.Format("({0:d}, -0x{1:x})", code, -code))
 		{
 			exceptionCode = code;
 		}

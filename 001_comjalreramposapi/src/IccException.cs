@@ -80,9 +80,8 @@ namespace com.jalrera.mposapi
                 default:
                     break;
             }
-            // The second value formats the negative code as hex two's complement, so it does not
-            // read as the magnitude after "-0x".
-            message += string.Format("({0:d}, -0x{1:x})", code, code);
+            // The second value is the code's magnitude, shown in hex after "-0x".
+            message += string.Format("({0:d}, -0x{1:x})", code, -code);
             return message;
         }
     }

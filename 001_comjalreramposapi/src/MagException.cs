@@ -37,7 +37,7 @@ namespace com.jalrera.mposapi{
 		            str = "Unsupported function";
                     break;
 		    }
-		    str += $"({messageId:d}, -0x{messageId:x})";
+		    str += $"({messageId:d}, -0x{-messageId:x})";
             return str;
 		}
 	}

@@ -34,7 +34,7 @@ namespace com.jalrera.mposapi
 					str = "Unsupported function";
 					break;
 			}
-			str += string.Format("({0:d}, -0x{1:x})", messageId, messageId);
+			str += string.Format("({0:d}, -0x{1:x})", messageId, -messageId);
 			return str;
 		}
 	}

@@ -85,7 +85,7 @@ namespace com.jalrera.mposapi{
 
 		    // The code is always appended, so an unknown code still yields a message such as
 		    // "(-589900, -0x...)" with an empty text part.
-		    message = message + string.Format("({0:d}, -0x{1:x})", messageId, messageId);
+		    message = message + string.Format("({0:d}, -0x{1:x})", messageId, -messageId);
 		    return message;
 		}
 	}

@@ -30,7 +30,7 @@ namespace com.jalrera.mposapi
 			} else if (messageId == -65535) {
 				msg = "Unsupported function";
 			}
-			msg += string.Format ("({0:d}, -0x{1:x})", messageId, messageId);
+			msg += string.Format ("({0:d}, -0x{1:x})", messageId, -messageId);
 			return msg;
 		}
 	}
