@@ -256,6 +256,9 @@ namespace com.jalrera.mposapi
 			MemoryStream ms = new MemoryStream();
 			b.Save(ms, ImageFormat.Bmp);
 			byte[] img_data = ms.ToArray();
+			ms.Dispose();
+			b.Dispose();
+			bm.Dispose();
 
 			/* send image to printer */
 			/* [rows:1byte][len:2bytes][data:len] */

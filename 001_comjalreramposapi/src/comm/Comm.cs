@@ -64,6 +64,8 @@ namespace com.jalrera.mposapi.comm
                 }
                 catch
                 {
+                    if (client != null)
+                        client.Close();
                     throw;
                 }
             }
@@ -82,6 +84,8 @@ namespace com.jalrera.mposapi.comm
                 }
                 catch
                 {
+                    if (blClient != null)
+                        blClient.Close();
                     throw;
                 }
             }
@@ -108,6 +112,8 @@ namespace com.jalrera.mposapi.comm
                 }
                 catch
                 {
+                    if (sp != null)
+                        sp.Close();
                     throw;
                 }
             }
