@@ -80,7 +80,7 @@ class Gui : IDisposable
     public void Enter(string value)
     {
         Type(value);
-        Window("Key Check Value is .*");
+        Window("32");
         Click("OK");
     }
 

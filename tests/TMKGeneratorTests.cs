@@ -117,6 +117,7 @@ public class TMKGeneratorTests
     public void InputDialogWantsThirtyTwoCharactersAndPreviewsTheCheckValue()
     {
         Assert.Equal("08D7B4", TMKGenerator.InputDialog.GetKCVDES(KEY));
+        Assert.Throws<System.Security.Cryptography.CryptographicException>(() => TMKGenerator.InputDialog.GetKCVDES(KEY.Substring(0, 16) + KEY.Substring(0, 16)));
         using (Gui gui = new Gui())
         {
             gui.Click("Single Key Injection");
@@ -130,6 +131,12 @@ public class TMKGeneratorTests
             gui.Window("Key Check Value is 08D7B4");
             gui.Click("Cancel");
             Assert.Null(gui.Find("InputDialog", 2));
+            gui.Click("Single Key Injection");
+            gui.Type(KEY.Substring(1) + "G");
+            gui.Window("32");
+            gui.Click("OK");
+            gui.Window("Please Enter a 32 Digit Value.!");
+            gui.Click("Cancel");
             Assert.DoesNotContain("PED_WRITE_KEY", File.ReadAllText(gui.log));
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
@@ -34,9 +35,8 @@ namespace TMKGenerator
 
         private void btnOk_Click(object sender, EventArgs e)
         {
-            // Only the length is checked here; hex content is not validated before compInput is
-            // set.
-            if (txtComp.TextLength != 32 || txtComp.Text ==  null)
+            // The value must be 32 hex digits before compInput is set.
+            if (txtComp.TextLength != 32 || txtComp.Text ==  null || !txtComp.Text.All(Uri.IsHexDigit))
             {
                 lblError.Text = "Please Enter a 32 Digit Value.!";
                 return;
@@ -61,8 +61,15 @@ namespace TMKGenerator
             lblCount.Text = ET.Length.ToString();
             if(ET.Length == 32)
             {
-                // Shows a live preview as soon as the 32nd character is typed.
-                lblError.Text = "Key Check Value is " + GetKCVDES(ET.ToString());
+                // Shows a live preview as soon as the 32nd character is typed, or why there is none.
+                try
+                {
+                    lblError.Text = "Key Check Value is " + GetKCVDES(ET.ToString());
+                }
+                catch (Exception ex)
+                {
+                    lblError.Text = ex.Message;
+                }
             }
 
 
@@ -114,7 +121,7 @@ namespace TMKGenerator
             }
             catch (Exception)
             {
-
+                throw;
             }
             return desCryptoProvider;
         }
