@@ -103,14 +103,20 @@ public class TMKGeneratorTests
     }
 
     [Fact]
-    public void DeleteAllKeysErasesThePad()
+    public void DeleteAllKeysErasesThePadAndShowsAFailure()
     {
-        using (Gui gui = new Gui())
+        string replies = Path.GetTempFileName();
+        File.WriteAllLines(replies, new[] { "PED_ERASE 5", "PED_ERASE 0" });
+        using (Gui gui = new Gui("stubs/usbserial/start-tmkgenerator.sh " + replies))
         {
             gui.Click("Delete All Keys");
-            Assert.Equal("PED_ERASE  -> 0 ", gui.Exchanges("PED_ERASE")[0]);
+            gui.Window("Failure");
+            gui.Click("OK");
+            gui.Click("Delete All Keys");
+            Assert.Equal("PED_ERASE  -> 0 ", gui.Exchanges("PED_ERASE", 2)[1]);
             gui.Exchanges("BASE_BEEP");
         }
+        File.Delete(replies);
     }
 
     [Fact]

@@ -327,10 +327,15 @@ namespace TMKGenerator
                                 RegistryKey rk5 = rk4.OpenSubKey(s2);
                                 RegistryKey rk6 = rk5.OpenSubKey("Device Parameters");
                                 deviceList.Add((string)rk6.GetValue("PortName"));
+                                rk6.Close();
+                                rk5.Close();
                             }
+                            rk4.Close();
                         }
                     }
+                    rk3.Close();
                 }
+                rk2.Close();
             }
             catch (Exception)
             {
@@ -438,9 +443,15 @@ namespace TMKGenerator
             BaseSystemManager sysManager = new BaseSystemManager();
             UIManager uiManager = new UIManager();
 
-            pedManager.pedErase();
-            sysManager.beep();
-
+            try
+            {
+                pedManager.pedErase();
+                sysManager.beep();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Failure", MessageBoxButtons.OK);
+            }
         }
 
         /// <summary>
