@@ -18,7 +18,7 @@ public class TMKGeneratorTests
         using (Gui gui = new Gui())
         {
             gui.Window("TMK Generator");
-            string[] cfg = File.ReadAllLines(Path.Combine(Gui.Root, "002_TMKGenerator/bin/Debug/net48/mposapi.cfg"));
+            string[] cfg = File.ReadAllLines(Path.Combine(Gui.Root, "TMKGenerator/bin/Debug/net48/mposapi.cfg"));
             Assert.Contains("commType=usb", cfg);
             Assert.Contains(cfg, l => l.StartsWith("usbPort=/dev/ttyUSB"));
             gui.Click("Single Key Injection");
@@ -30,7 +30,7 @@ public class TMKGeneratorTests
     public void WithoutThePortTheMessageShowsAndTheButtonsStayDisabled()
     {
         string registry = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        using (Gui gui = new Gui("env MONO_REGISTRY_PATH=" + registry + " mono 002_TMKGenerator/bin/Debug/net48/TMKGenerator.exe"))
+        using (Gui gui = new Gui("env MONO_REGISTRY_PATH=" + registry + " mono TMKGenerator/bin/Debug/net48/TMKGenerator.exe"))
         {
             gui.Click("OK");
             gui.Window("TMK Generator");

@@ -41,4 +41,4 @@ key="$MONO_REGISTRY_PATH/LocalMachine/system/currentcontrolset/enum/usb/vid_1234
 mkdir -p "$key"
 printf '<values>\n<value name="PortName"\ntype="string">%s</value>\n</values>\n' "$link" > "$key/values.xml"
 
-LD_PRELOAD=$work/modemlines.so mono "$root/002_TMKGenerator/bin/Debug/net48/TMKGenerator.exe"
+LD_PRELOAD=$work/modemlines.so mono "$root/TMKGenerator/bin/Debug/net48/TMKGenerator.exe"
