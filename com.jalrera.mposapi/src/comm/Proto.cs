@@ -18,9 +18,9 @@ namespace com.jalrera.mposapi.comm
 
 		private const byte NAK = 21;
 
-		private const byte CMD = unchecked((byte) 144);
+		private const byte CMD = 144;
 
-		private const byte CMD_PASSIVE = unchecked((byte) 176);
+		private const byte CMD_PASSIVE = 176;
 
 		private const int ADDITIONAL_TIMEOUT_FOR_GETTING_HOLD_PWD = 60000;
 
@@ -64,7 +64,7 @@ namespace com.jalrera.mposapi.comm
 			{
 				ret ^= data[i + offset];
 			}
-			return (byte) (ret);
+			return ret;
 		}
 
 		private void sendCmd(Cmd.CmdType cmd, byte[] data)
@@ -110,17 +110,17 @@ namespace com.jalrera.mposapi.comm
 					{
 						byte tryCtr = resp[0];
 						byte appNum = resp[1];
-						int appBuffSize = (new com.jalrera.mposapi.model.EMV_APPLIST()).serialToBuffer().Length;
+						int appBuffSize = (new EMV_APPLIST()).serialToBuffer().Length;
 						// Rejects a count that would read past the received payload before any
 						// records are parsed.
 						if (2 + appNum * appBuffSize > resp.Length)
 						{
-							throw new ProtoException(-4);
+							throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
 						}
 						EMV_APPLIST[] appList = new EMV_APPLIST[appNum];
 					    for (int i = 0; i < appNum; i++)
 						{
-							appList[i] = new com.jalrera.mposapi.model.EMV_APPLIST();
+							appList[i] = new EMV_APPLIST();
 							appList[i].serialFromBuffer(resp, 2 + i * appBuffSize);
 						}
 						if (emvCallbackHandler != null)
@@ -139,15 +139,15 @@ namespace com.jalrera.mposapi.comm
 					{
 						byte tryCtr = resp[0];
 						byte appNum = resp[1];
-						int appBuffSize = (new com.jalrera.mposapi.model.EMV_CANDLIST()).serialToBuffer().Length;
+						int appBuffSize = (new EMV_CANDLIST()).serialToBuffer().Length;
 						if (2 + appNum * appBuffSize > resp.Length)
 						{
-							throw new ProtoException(-4);
+							throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
 						}
 						EMV_CANDLIST[] candList = new EMV_CANDLIST[appNum];
 						for (int i = 0; i < appNum; i++)
 						{
-							candList[i] = new com.jalrera.mposapi.model.EMV_CANDLIST();
+							candList[i] = new EMV_CANDLIST();
 							candList[i].serialFromBuffer(resp, 2 + i * appBuffSize);
 						}
 						if (emvCallbackHandler != null)
@@ -252,7 +252,7 @@ namespace com.jalrera.mposapi.comm
 						}
 						else
 						{
-							returnVal = 2;
+							returnVal = EmvManager.EMV_REFER_DENIAL;
 						}
 						break;
 					}
@@ -269,7 +269,7 @@ namespace com.jalrera.mposapi.comm
 						}
 						else
 						{
-							returnVal = 3;
+							returnVal = EmvManager.EMV_ONLINE_DENIAL;
 						}
 						if (returnVal == 0)
 						{
@@ -322,7 +322,7 @@ namespace com.jalrera.mposapi.comm
 						// The cap keeps 4 + max_len within the 16-bit frame length (65535).
 						if (max_len < 0 || max_len > 0xFFFF - 4)
 						{
-							throw new ProtoException(-4);
+							throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
 						}
 					    byte[] data = new byte[max_len];
 						
@@ -332,7 +332,7 @@ namespace com.jalrera.mposapi.comm
                         }
                         else
                         {
-                            returnVal = -1;
+                            returnVal = EmvManager.EMV_UNKNOWN_TAG_VALUE_IGNORED;
                         }
                         if (returnVal == 0)
                         {
@@ -407,7 +407,7 @@ namespace com.jalrera.mposapi.comm
 						{
 							if (rawResp[0] != STX)
 							{
-								throw new ProtoException(-4);
+								throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
 							}
 							// Passive frames may carry any subcommand, so the subcommand is
 							// checked only for CMD replies.
@@ -415,38 +415,38 @@ namespace com.jalrera.mposapi.comm
 							{
 								if (rawResp[1] != CMD_PASSIVE)
 								{
-									throw new ProtoException(-4);
+									throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
 								}
 							}
 							else if (rawResp[2] != Cmd.getCmdCode(cmd))
 							{
-								throw new ProtoException(-4);
+								throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
 							}
 							retLen = ((rawResp[3] << 8) + ((rawResp[4]) & 255));
 							state = RecvRespState.STATE_LEN_RECVED;
 						}
 						else
 						{
-							throw new ProtoException(-3);
+							throw new ProtoException(ProtoException.PROTO_ERR_NO_ENOUGH_DATA);
 						}
 					}
 					if (state == RecvRespState.STATE_LEN_RECVED)
 					{
 						if (((rawResp[1] == CMD) && retLen < 4))
 						{
-							throw new ProtoException(-3);
+							throw new ProtoException(ProtoException.PROTO_ERR_NO_ENOUGH_DATA);
 						}
 						// CMD payloads carry a 4-byte response code in front, so they can be 4
 						// bytes longer than resp.
 						int maxRetLen = (rawResp[1] == CMD) ? resp.Length + 4 : resp.Length;
 						if (retLen > maxRetLen)
 						{
-							throw new ProtoException(-4);
+							throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
 						}
 						ret = comm.recv(rawResp, 5, retLen);
 						if (ret != retLen)
 						{
-							throw new ProtoException(-3);
+							throw new ProtoException(ProtoException.PROTO_ERR_NO_ENOUGH_DATA);
 						}
 						state = RecvRespState.STATE_DATA_RECVED;
 					}
@@ -458,7 +458,7 @@ namespace com.jalrera.mposapi.comm
 							calcLrc = lrc(rawResp, 1, 4 + retLen);
 							if (rawResp[5 + retLen] != calcLrc)
 							{
-								throw new ProtoException(-5);
+								throw new ProtoException(ProtoException.PROTO_ERR_CHKSUM);
 							}
 							if (rawResp[1] == CMD)
 							{
@@ -475,7 +475,7 @@ namespace com.jalrera.mposapi.comm
 						}
 						else
 						{
-							throw new ProtoException(-3);
+							throw new ProtoException(ProtoException.PROTO_ERR_NO_ENOUGH_DATA);
 						}
 					}
 					else
@@ -536,18 +536,18 @@ namespace com.jalrera.mposapi.comm
                             }
                             else
                             {
-                                throw new ProtoException(-2);
+                                throw new ProtoException(ProtoException.PROTO_ERR_NAKED);
                             }
                         }
-                        else if (resp[0] != (ACK))
+                        else if (resp[0] != ACK)
                         {
-                            throw new ProtoException(-4);
+                            throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                         }
                         break;
                     }
                     else
                     {
-                        throw new ProtoException(-3);
+                        throw new ProtoException(ProtoException.PROTO_ERR_NO_ENOUGH_DATA);
                     }
                 }
                 catch{
@@ -579,7 +579,7 @@ namespace com.jalrera.mposapi.comm
 				cfg.receiveTimeout = oldRecvTimeout;
 				int n = 0;
 				// 255 is used as a sentinel so the loop runs at least once.
-				respCode.subCmd = unchecked((byte) 255);
+				respCode.subCmd = 255;
 				while (respCode.subCmd != Cmd.getCmdCode(cmd))
 				{
 					n = processResponse(cmd, respCode, resp);
