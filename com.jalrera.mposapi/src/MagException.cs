@@ -14,9 +14,9 @@ namespace com.jalrera.mposapi{
 
 		public MagException(int code) : base(searchMessage(code))
 		{
-		    if (code == -65535)
+		    if (code == BaseSystemException.E_UNSUPPORTED)
             {
-                exceptionCode = -65535;
+                exceptionCode = BaseSystemException.E_UNSUPPORTED;
                 return;
             }
 		    exceptionCode = MAG_ERR_START - code;
@@ -25,15 +25,15 @@ namespace com.jalrera.mposapi{
 		private static string searchMessage(int messageId)
 		{
 		    string str = "";
-		    if (messageId != -65535)
+		    if (messageId != BaseSystemException.E_UNSUPPORTED)
 		    {
 		        // For example, a raw code of 3 becomes -131075. Only -65535 has text; other codes
 		        // show just the numbers.
-		        messageId = -131072 - messageId;
+		        messageId = MAG_ERR_START - messageId;
 		    }
 		    switch (messageId)
 		    {
-		        case -65535:
+		        case BaseSystemException.E_UNSUPPORTED:
 		            str = "Unsupported function";
                     break;
 		    }

@@ -31,9 +31,9 @@ namespace com.jalrera.mposapi{
 
 		public PrinterException(int code) : base(searchMessage(code))
 		{
-		    if (code == -65535)
+		    if (code == BaseSystemException.E_UNSUPPORTED)
             {
-                exceptionCode = -65535;
+                exceptionCode = BaseSystemException.E_UNSUPPORTED;
 			    return;
 		    }
 
@@ -47,7 +47,7 @@ namespace com.jalrera.mposapi{
 			string message = "";
 		    // -65535 is passed through unchanged so that it matches the "Unsupported function"
 		    // case below.
-		    if (messageId != -65535)
+		    if (messageId != BaseSystemException.E_UNSUPPORTED)
             {
                 messageId = PRN_ERR_START - messageId;
             }
@@ -78,7 +78,7 @@ namespace com.jalrera.mposapi{
 		        case PRN_ERR_DATA_TOO_LONG:
 		            message = "data package too long";
 		            break;
-		        case -65535:
+		        case BaseSystemException.E_UNSUPPORTED:
 		            message = "Unsupported function";
                     break;
 		    }

@@ -47,7 +47,7 @@ namespace com.jalrera.mposapi
 
             }
             // Codes outside the table still get a message, consisting only of this suffix, for
-            // example -4 gives "data format error(-4, -0x-4)".
+            // example -4 gives "data format error(-4, -0x4)".
             message += String.Format("({0:d}, -0x{1:x})", messageId, -messageId);
             return message;
         }

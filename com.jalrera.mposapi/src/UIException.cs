@@ -11,8 +11,8 @@ namespace com.jalrera.mposapi
 		/// </summary>
 		public UIException (int code) : base ( UIException.searchMessage(code))
 		{
-			if (code == -65535) {
-				this.exceptionCode = -65535;
+			if (code == BaseSystemException.E_UNSUPPORTED) {
+				this.exceptionCode = BaseSystemException.E_UNSUPPORTED;
 			} else {
 				this.exceptionCode = UI_ERR_START - code;
 			}
@@ -20,14 +20,14 @@ namespace com.jalrera.mposapi
 		private static string searchMessage (int messageId)
 		{
 			string msg = "";
-			if (messageId != -65535) {
+			if (messageId != BaseSystemException.E_UNSUPPORTED) {
 				// Uses the same mapping as the constructor, so the message and exceptionCode
 				// agree.
-				messageId = -393216 - messageId;
+				messageId = UI_ERR_START - messageId;
 			}
-			if (messageId == -393217) {
+			if (messageId == UI_ERR_PARAM) {
 				msg = "param error";
-			} else if (messageId == -65535) {
+			} else if (messageId == BaseSystemException.E_UNSUPPORTED) {
 				msg = "Unsupported function";
 			}
 			msg += string.Format ("({0:d}, -0x{1:x})", messageId, -messageId);
