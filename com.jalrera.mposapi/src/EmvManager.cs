@@ -140,9 +140,9 @@ namespace com.jalrera.mposapi
 		/// <summary> transaction type: payment. </summary>
 		public const int EMV_TRANS_TYPE_PAYMENT = 0x40;
 		/// <summary> transaction type: admin. </summary>
-		public const int EMV_TRANS_TYPE_ADMIN = unchecked((int)(0x80));
+		public const int EMV_TRANS_TYPE_ADMIN = 0x80;
 		/// <summary> transaction type: cash deposit. </summary>
-		public const int EMV_TRANS_TYPE_CASHDEPOSIT = unchecked((int)(0x90));
+		public const int EMV_TRANS_TYPE_CASHDEPOSIT = 0x90;
 
 		/// <summary> config flag, support advice. </summary>
 		public const int EMV_CONFIG_FLAG_BIT_SUPPORT_ADVICE = 1;
@@ -603,10 +603,9 @@ namespace com.jalrera.mposapi
 					respBuffer[3]);
 				byte[] data = new byte[dataLength];
 				System.Array.Copy(respBuffer, 4, data, 0, dataLength);
-				DataModel.DataWithEncryptionMode temp_dataWithFormat = new DataModel.DataWithEncryptionMode(DataModel.EncryptionMode.CLEAR, data);
-				return temp_dataWithFormat;
+				return new DataModel.DataWithEncryptionMode(DataModel.EncryptionMode.CLEAR, data);
 			}
-			else if (respCode.code == -1114112)
+			else if (respCode.code == DataModel.MPOS_RET_SENSITIVE_CIPHER_DUKPTDES)
 			{
 				int dataLength = ((respBuffer[0] << 24) +
 					(respBuffer[1] << 16) +
@@ -614,8 +613,7 @@ namespace com.jalrera.mposapi
 					respBuffer[3]);
 				byte[] data = new byte[dataLength];
 				System.Array.Copy(respBuffer, 4, data, 0, dataLength);
-				DataModel.DataWithEncryptionMode temp_dataWithFormat = new DataModel.DataWithEncryptionMode(DataModel.EncryptionMode.SENSITIVE_CIPHER_DUKPTDES, data);
-				return temp_dataWithFormat;
+				return new DataModel.DataWithEncryptionMode(DataModel.EncryptionMode.SENSITIVE_CIPHER_DUKPTDES, data);
 			}
 			else
 			{
