@@ -1,4 +1,6 @@
 using System;
+using com.jalrera.mposapi.comm;
+using com.jalrera.mposapi.model;
 
 namespace com.jalrera.mposapi
 {
@@ -45,15 +47,15 @@ namespace com.jalrera.mposapi
         /// The three groups are built together in the constructor; each takes the same protocol
         /// object from Proto.getInstance.
         /// </summary>
-        public ClssManager.Entry entry;
-        public ClssManager.Pboc pboc;
-        public ClssManager.Integrate integrate;
+        public Entry entry;
+        public Pboc pboc;
+        public Integrate integrate;
 
         public ClssManager()
         {
-            this.entry = new ClssManager.Entry();
-            this.pboc = new ClssManager.Pboc();
-            this.integrate = new ClssManager.Integrate();
+            this.entry = new Entry();
+            this.pboc = new Pboc();
+            this.integrate = new Integrate();
         }
 
         /// <summary>
@@ -63,7 +65,7 @@ namespace com.jalrera.mposapi
         /// </summary>
         public class Entry
         {
-            private com.jalrera.mposapi.comm.Proto proto;
+            private Proto proto;
             /// <summary>
             /// Fixed 10240-byte reply buffer that sendRecv fills. Every decoder below reads from
             /// offset 0 and trusts the length fields it finds there.
@@ -72,7 +74,7 @@ namespace com.jalrera.mposapi
 
             public Entry()
             {
-                this.proto = com.jalrera.mposapi.comm.Proto.getInstance();
+                this.proto = Proto.getInstance();
             }
 
             /// <summary>
@@ -81,10 +83,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public string readVerInfo()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_READ_VER_INFO, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_READ_VER_INFO, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -110,7 +112,7 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void addAidList(byte[] aid, int selFlg, int kernType)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 // 1 byte for the length, the AID, then 1 byte each for selFlg and kernType.
                 byte[] data = new byte[1 + aid.Length + 1 + 1];
                 data[0] = (byte)aid.Length;
@@ -119,7 +121,7 @@ namespace com.jalrera.mposapi
                 data[1 + aid.Length + 1] = (byte)kernType;
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_ADD_AID_LIST, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_ADD_AID_LIST, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -141,13 +143,13 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void delAidList(byte[] aid)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[1 + aid.Length];
                 data[0] = (byte)aid.Length;
                 Array.Copy(aid, 0, data, 1, aid.Length);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_DEL_AID_LIST, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_DEL_AID_LIST, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -165,10 +167,10 @@ namespace com.jalrera.mposapi
 
             public void delAllAidList()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_DEL_ALL_AID_LIST, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_DEL_ALL_AID_LIST, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -188,13 +190,13 @@ namespace com.jalrera.mposapi
             /// The model object's serialToBuffer controls the byte layout; this method forwards it
             /// as it is.
             /// </summary>
-            public void setPreProcInfo(com.jalrera.mposapi.model.CLSS_PRE_PROC_INFO preProcInfo)
+            public void setPreProcInfo(CLSS_PRE_PROC_INFO preProcInfo)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = preProcInfo.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_SET_PRE_PROC_INFO, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_SET_PRE_PROC_INFO, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -215,13 +217,13 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void delPreProcInfo(byte[] aid)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[1 + aid.Length];
                 data[0] = (byte)aid.Length;
                 Array.Copy(aid, 0, data, 1, aid.Length);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_DEL_PRE_PROC_INFO, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_DEL_PRE_PROC_INFO, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -239,10 +241,10 @@ namespace com.jalrera.mposapi
 
             public void delAllPreProcInfo()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_DEL_ALL_PRE_PROC_INFO, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_DEL_ALL_PRE_PROC_INFO, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -258,13 +260,13 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public void preTransProc(com.jalrera.mposapi.model.CLSS_TRANS_PARAM transParam)
+            public void preTransProc(CLSS_TRANS_PARAM transParam)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = transParam.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_PRE_TRANS_PROC, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_PRE_TRANS_PROC, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -285,13 +287,13 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void appSlt(int slot, int readLogFlag)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[2];
                 data[0] = (byte)slot;
                 data[1] = (byte)readLogFlag;
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_APPSLT, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_APPSLT, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -314,10 +316,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public int finalSelect(byte[] data)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_FINAL_SELECT, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_FINAL_SELECT, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -337,10 +339,10 @@ namespace com.jalrera.mposapi
 
             public void delCurCandApp()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_DEL_CUR_CAND_APP, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_DEL_CUR_CAND_APP, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -359,12 +361,12 @@ namespace com.jalrera.mposapi
             /// <summary>
             /// The structure is decoded straight from the start of the reply buffer.
             /// </summary>
-            public com.jalrera.mposapi.model.CLSS_PRE_PROC_INTER_INFO getPreProcInterFlg()
+            public CLSS_PRE_PROC_INTER_INFO getPreProcInterFlg()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_GET_PRE_PROC_INTER_FLG, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_GET_PRE_PROC_INTER_FLG, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -372,7 +374,7 @@ namespace com.jalrera.mposapi
                 }
                 if (respCode.code == 0)
                 {
-                    com.jalrera.mposapi.model.CLSS_PRE_PROC_INTER_INFO preProcInterInfo = new com.jalrera.mposapi.model.CLSS_PRE_PROC_INTER_INFO();
+                    CLSS_PRE_PROC_INTER_INFO preProcInterInfo = new CLSS_PRE_PROC_INTER_INFO();
                     preProcInterInfo.serialFromBuffer(this.respBuffer);
                     return preProcInterInfo;
                 }
@@ -388,10 +390,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public byte[] getFinalSelectData()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_GET_FINAL_SELECT_DATA, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_GET_FINAL_SELECT_DATA, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -417,9 +419,9 @@ namespace com.jalrera.mposapi
             /// terminal AID entry, with no separator, so the device depends on the fixed sizes of
             /// both.
             /// </summary>
-            public void appSelectUnlockApp(com.jalrera.mposapi.model.CLSS_TRANS_PARAM transParam, com.jalrera.mposapi.model.CLSS_TM_AID_LIST termAid)
+            public void appSelectUnlockApp(CLSS_TRANS_PARAM transParam, CLSS_TM_AID_LIST termAid)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] transBuf = transParam.serialToBuffer();
                 byte[] termAidBuf = termAid.serialToBuffer();
                 byte[] buf = new byte[transBuf.Length + termAidBuf.Length];
@@ -427,7 +429,7 @@ namespace com.jalrera.mposapi
                 Array.Copy(termAidBuf, 0, buf, transBuf.Length, termAidBuf.Length);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_APP_SELECT_UNLOCK_APP, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_APP_SELECT_UNLOCK_APP, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -448,10 +450,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public int getErrorCode()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_GET_ERROR_CODE, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_GET_ERROR_CODE, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -472,12 +474,12 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void setMCVersion(int ver)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[1];
                 data[0] = (byte)ver;
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_ENTRY_SET_MC_VERSION, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_ENTRY_SET_MC_VERSION, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -500,20 +502,20 @@ namespace com.jalrera.mposapi
         /// </summary>
         public class Pboc
         {
-            private com.jalrera.mposapi.comm.Proto proto;
+            private Proto proto;
             private byte[] respBuffer = new byte[10240];
 
             public Pboc()
             {
-                this.proto = com.jalrera.mposapi.comm.Proto.getInstance();
+                this.proto = Proto.getInstance();
             }
 
             public string readVerInfo()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_READ_VER_INFO, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_READ_VER_INFO, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -535,13 +537,13 @@ namespace com.jalrera.mposapi
             /// </summary>
             public byte[] getTLVData(int tag)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[2];
                 data[0] = (byte)(tag / 256);
                 data[1] = (byte)(tag % 256);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_GET_TLV_DATA, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_GET_TLV_DATA, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -567,7 +569,7 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void setTLVData(int tag, byte[] value)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[2 + 4 + value.Length];
                 data[0] = (byte)(tag / 256);
                 data[1] = (byte)(tag % 256);
@@ -578,7 +580,7 @@ namespace com.jalrera.mposapi
                 Array.Copy(value, 0, data, 2 + 4, value.Length);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_SET_TLV_DATA, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_SET_TLV_DATA, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -599,7 +601,7 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void setEMVUnknownTLVData(int tag, byte[] value)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[2 + 4 + value.Length];
                 data[0] = (byte)(tag / 256);
                 data[1] = (byte)(tag % 256);
@@ -610,7 +612,7 @@ namespace com.jalrera.mposapi
                 Array.Copy(value, 0, data, 2 + 4, value.Length);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_SET_EMV_UNKNOWN_TLV_DATA, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_SET_EMV_UNKNOWN_TLV_DATA, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -626,12 +628,12 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public com.jalrera.mposapi.model.CLSS_READER_PARAM getReaderParam()
+            public CLSS_READER_PARAM getReaderParam()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_GET_READER_PARAM, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_GET_READER_PARAM, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -639,7 +641,7 @@ namespace com.jalrera.mposapi
                 }
                 if (respCode.code == 0)
                 {
-                    com.jalrera.mposapi.model.CLSS_READER_PARAM readerParam = new com.jalrera.mposapi.model.CLSS_READER_PARAM();
+                    CLSS_READER_PARAM readerParam = new CLSS_READER_PARAM();
                     readerParam.serialFromBuffer(this.respBuffer);
                     return readerParam;
                 }
@@ -649,13 +651,13 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public void setReaderParam(com.jalrera.mposapi.model.CLSS_READER_PARAM readerParam)
+            public void setReaderParam(CLSS_READER_PARAM readerParam)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = readerParam.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_SET_READER_PARAM, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_SET_READER_PARAM, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -671,13 +673,13 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public void setAidParam(com.jalrera.mposapi.model.CLSS_PBOC_AID_PARAM aidParam)
+            public void setAidParam(CLSS_PBOC_AID_PARAM aidParam)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = aidParam.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_SET_AID_PARAM, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_SET_AID_PARAM, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -696,13 +698,13 @@ namespace com.jalrera.mposapi
             /// <summary>
             /// The key's own serialToBuffer sets the record format.
             /// </summary>
-            public void addCAPK(com.jalrera.mposapi.model.EMV_CAPK capk)
+            public void addCAPK(EMV_CAPK capk)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = capk.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_ADD_CAPK, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_ADD_CAPK, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -724,13 +726,13 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void delCAPK(int keyId, byte[] rid)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = new byte[6];
                 buf[0] = (byte)keyId;
                 Array.Copy(rid, 0, buf, 1, 5);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_DEL_CAPK, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_DEL_CAPK, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -750,15 +752,15 @@ namespace com.jalrera.mposapi
             /// Returns null on a non-zero device code instead of throwing; the key object is filled
             /// from the reply only on success.
             /// </summary>
-            public com.jalrera.mposapi.model.EMV_CAPK getCAPK(int keyId)
+            public EMV_CAPK getCAPK(int keyId)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[1];
                 data[0] = (byte)keyId;
-                com.jalrera.mposapi.model.EMV_CAPK capk = new com.jalrera.mposapi.model.EMV_CAPK();
+                EMV_CAPK capk = new EMV_CAPK();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_GET_CAPK, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_GET_CAPK, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -777,10 +779,10 @@ namespace com.jalrera.mposapi
 
             public void delAllCAPK()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_DEL_ALL_CAPK, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_DEL_ALL_CAPK, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -796,13 +798,13 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public void addRevocList(com.jalrera.mposapi.model.EMV_REVOC_LIST revocList)
+            public void addRevocList(EMV_REVOC_LIST revocList)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = revocList.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_ADD_REVOC_LIST, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_ADD_REVOC_LIST, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -824,13 +826,13 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void delRevocList(int index, byte[] rid)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[6];
                 data[0] = (byte)index;
                 Array.Copy(rid, 0, data, 1, rid.Length);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_DEL_REVOC_LIST, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_DEL_REVOC_LIST, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -848,10 +850,10 @@ namespace com.jalrera.mposapi
 
             public void delAllRevocList()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_DEL_ALL_REVOC_LIST, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_DEL_ALL_REVOC_LIST, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -873,7 +875,7 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void setFinalSelectData(byte[] data)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = new byte[4 + data.Length];
                 buf[0] = (byte)(data.Length >> 24);
                 buf[1] = (byte)(data.Length >> 16);
@@ -882,7 +884,7 @@ namespace com.jalrera.mposapi
                 Array.Copy(data, 0, buf, 4, data.Length);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_SET_FINAL_SELECT_DATA, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_SET_FINAL_SELECT_DATA, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -902,9 +904,9 @@ namespace com.jalrera.mposapi
             /// Sends the transaction parameters followed by the pre-processing result, in that
             /// order and with no separator.
             /// </summary>
-            public void setTransData(com.jalrera.mposapi.model.CLSS_TRANS_PARAM transParam, com.jalrera.mposapi.model.CLSS_PRE_PROC_INTER_INFO preProcInterInfo)
+            public void setTransData(CLSS_TRANS_PARAM transParam, CLSS_PRE_PROC_INTER_INFO preProcInterInfo)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = transParam.serialToBuffer();
                 byte[] preProcInterBuf = preProcInterInfo.serialToBuffer();
                 byte[] data = new byte[buf.Length + preProcInterBuf.Length];
@@ -912,7 +914,7 @@ namespace com.jalrera.mposapi
                 Array.Copy(preProcInterBuf, 0, data, buf.Length, preProcInterBuf.Length);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_SET_TRANS_DATA, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_SET_TRANS_DATA, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -935,10 +937,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public int procTrans(byte[] result)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_PROC_TRANS, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_PROC_TRANS, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -953,10 +955,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public int cardAuth(byte[] result)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_CARD_AUTH, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_CARD_AUTH, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -971,10 +973,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public int getCvmType()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_GET_CVM_TYPE, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_GET_CVM_TYPE, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -995,10 +997,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public string getTrack1MapData()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_GET_TRACK1_MAP_DATA, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_GET_TRACK1_MAP_DATA, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1016,10 +1018,10 @@ namespace com.jalrera.mposapi
 
             public string getTrack2MapData()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_GET_TRACK2_MAP_DATA, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_GET_TRACK2_MAP_DATA, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1041,10 +1043,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public byte[] getGPOData()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_GET_GPO_DATA, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_GET_GPO_DATA, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1068,10 +1070,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public byte[] reSendLastCmd()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_RESEND_LAST_CMD, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_RESEND_LAST_CMD, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1095,13 +1097,13 @@ namespace com.jalrera.mposapi
             /// </summary>
             public byte[] getDataCmd(int tag)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[2];
                 data[0] = (byte)(tag / 256);
                 data[1] = (byte)(tag % 256);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_GET_DATA_CMD, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_GET_DATA_CMD, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1125,10 +1127,10 @@ namespace com.jalrera.mposapi
             /// </summary>
             public int procTransUnlockApp()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_PBOC_PROC_TRANS_UNLOCK_APP, new byte[0], respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_PBOC_PROC_TRANS_UNLOCK_APP, new byte[0], respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1151,7 +1153,7 @@ namespace com.jalrera.mposapi
         /// </summary>
         public class Integrate
         {
-            private com.jalrera.mposapi.comm.Proto proto;
+            private Proto proto;
             private ConfigManager cfg;
             /// <summary>
             /// Extra wait added to the receive timeout while polling for a card; it is set only by
@@ -1162,17 +1164,17 @@ namespace com.jalrera.mposapi
 
             public Integrate()
             {
-                this.proto = com.jalrera.mposapi.comm.Proto.getInstance();
+                this.proto = Proto.getInstance();
                 this.cfg = ConfigManager.getInstance();
             }
 
-            public void downloadCAPK(com.jalrera.mposapi.model.EMV_CAPK capk)
+            public void downloadCAPK(EMV_CAPK capk)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = capk.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_CAPK, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_CAPK, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1191,16 +1193,16 @@ namespace com.jalrera.mposapi
             /// <summary>
             /// Sends the selection flag byte followed by the serialized pre-processing settings.
             /// </summary>
-            public void downloadApp(int selFlag, com.jalrera.mposapi.model.CLSS_PRE_PROC_INFO preProcInfo)
+            public void downloadApp(int selFlag, CLSS_PRE_PROC_INFO preProcInfo)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = preProcInfo.serialToBuffer();
                 byte[] data = new byte[1 + buf.Length];
                 data[0] = (byte)selFlag;
                 Array.Copy(buf, 0, data, 1, buf.Length);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_APP, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_APP, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1216,13 +1218,13 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public void downloadVisaReaderParam(com.jalrera.mposapi.model.CLSS_READER_PARAM readerParam)
+            public void downloadVisaReaderParam(CLSS_READER_PARAM readerParam)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = readerParam.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_VISA_READER_PARAM, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_VISA_READER_PARAM, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1238,13 +1240,13 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public void downloadMCReaderParam(com.jalrera.mposapi.model.CLSS_READER_PARAM_MC readerParamMC)
+            public void downloadMCReaderParam(CLSS_READER_PARAM_MC readerParamMC)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = readerParamMC.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_MC_READER_PARAM, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_MC_READER_PARAM, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1260,13 +1262,13 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public void downloadMCAidParam(com.jalrera.mposapi.model.CLSS_MC_AID_PARAM_MC mcAidParam)
+            public void downloadMCAidParam(CLSS_MC_AID_PARAM_MC mcAidParam)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = mcAidParam.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_MC_AID_PARAM, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_MC_AID_PARAM, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1282,13 +1284,13 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public void downloadVisaAidParam(com.jalrera.mposapi.model.CLSS_VISA_AID_PARAM visaAidParam)
+            public void downloadVisaAidParam(CLSS_VISA_AID_PARAM visaAidParam)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = visaAidParam.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_VISA_AID_PARAM, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_VISA_AID_PARAM, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1304,13 +1306,13 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public void downloadMCTermConfig(com.jalrera.mposapi.model.CLSS_TERM_CONFIG_MC termConfigMC)
+            public void downloadMCTermConfig(CLSS_TERM_CONFIG_MC termConfigMC)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] buf = termConfigMC.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_MC_TERM_CONFIG, buf, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_MC_TERM_CONFIG, buf, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1328,11 +1330,11 @@ namespace com.jalrera.mposapi
 
             public void deleteAllCAPK()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[] { };
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DELETE_ALL_CAPK, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DELETE_ALL_CAPK, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1353,13 +1355,13 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void deleteOneCAPK(int keyId, byte[] rid)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[6];
                 data[0] = (byte)keyId;
                 Array.Copy(rid, 0, data, 1, 5);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DELETE_ONE_CAPK, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DELETE_ONE_CAPK, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1377,11 +1379,11 @@ namespace com.jalrera.mposapi
 
             public void deleteAllAID()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[] { };
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DELETE_ALL_AID, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DELETE_ALL_AID, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1402,13 +1404,13 @@ namespace com.jalrera.mposapi
             /// </summary>
             public void deleteOneAID(byte[] aid)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[1 + aid.Length];
                 data[0] = (byte)aid.Length;
                 Array.Copy(aid, 0, data, 1, aid.Length);
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_DELETE_ONE_AID, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DELETE_ONE_AID, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1424,16 +1426,16 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public void transInit(com.jalrera.mposapi.model.POSLOG poslog)
+            public void transInit(POSLOG poslog)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 // A timeout of 0 is replaced with 500 before sending. Note that this changes the
                 // caller's poslog object.
                 if (poslog.uiTimeOut == 0) poslog.uiTimeOut = 500;
                 byte[] data = poslog.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_TRANS_INIT, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_TRANS_INIT, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1455,11 +1457,11 @@ namespace com.jalrera.mposapi
 
             public void transCancel()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[] { };
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_TRANS_CANCEL, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_TRANS_CANCEL, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1477,7 +1479,7 @@ namespace com.jalrera.mposapi
 
             public int waitCardStatus()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[] { };
                 int originalTimeout = cfg.receiveTimeout;
                 try
@@ -1485,7 +1487,7 @@ namespace com.jalrera.mposapi
                     // The receive timeout is lengthened for the blocking card wait, and the
                     // finally block always restores it, even when an exception is thrown.
                     cfg.receiveTimeout = originalTimeout + this.cardPollingTimeout;
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_WAIT_CARD_STATUS, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_WAIT_CARD_STATUS, data, respCode, this.respBuffer);
                     if (respCode.code == 0)
                     {
                         // The first reply byte is the card status.
@@ -1502,17 +1504,17 @@ namespace com.jalrera.mposapi
                 }
             }
 
-            public com.jalrera.mposapi.model.SYS_PROC_INFO transStart()
+            public SYS_PROC_INFO transStart()
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[] { };
-                com.jalrera.mposapi.model.SYS_PROC_INFO sysProcInfo = new com.jalrera.mposapi.model.SYS_PROC_INFO();
+                SYS_PROC_INFO sysProcInfo = new SYS_PROC_INFO();
                 // Serializing an empty SYS_PROC_INFO yields a buffer of the exact size the
                 // structure expects; only that many bytes are taken from the reply.
                 byte[] proc_info = sysProcInfo.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_TRANS_START, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_TRANS_START, data, respCode, this.respBuffer);
                 }
                 catch
                 {
@@ -1534,18 +1536,18 @@ namespace com.jalrera.mposapi
             /// The script is prefixed with a 2-byte big-endian length, so scripts longer than 65535
             /// bytes lose their high bits. For example, 300 bytes gives 01 2C.
             /// </summary>
-            public com.jalrera.mposapi.model.SYS_PROC_INFO transWaveFinish(byte[] script)
+            public SYS_PROC_INFO transWaveFinish(byte[] script)
             {
-                com.jalrera.mposapi.comm.RespCode respCode = new com.jalrera.mposapi.comm.RespCode();
+                RespCode respCode = new RespCode();
                 byte[] data = new byte[2 + script.Length];
                 data[0] = (byte)(script.Length / 256);
                 data[1] = (byte)(script.Length % 256);
                 Array.Copy(script, 0, data, 2, script.Length);
-                com.jalrera.mposapi.model.SYS_PROC_INFO sysProcInfo = new com.jalrera.mposapi.model.SYS_PROC_INFO();
+                SYS_PROC_INFO sysProcInfo = new SYS_PROC_INFO();
                 byte[] proc_info = sysProcInfo.serialToBuffer();
                 try
                 {
-                    this.proto.sendRecv(com.jalrera.mposapi.comm.Cmd.CmdType.CLSS_INTEGRATE_TRASN_WAVE_FINISH, data, respCode, this.respBuffer);
+                    this.proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_TRASN_WAVE_FINISH, data, respCode, this.respBuffer);
                 }
                 catch
                 {

@@ -1,3 +1,5 @@
+using com.jalrera.mposapi.model;
+
 namespace com.jalrera.mposapi
 {
 	/// <summary>
@@ -16,7 +18,7 @@ namespace com.jalrera.mposapi
 		/// <param name="appNum">the count of candiate list</param>
 		/// <param name="apps">candiate list</param>
 		/// <returns>JCallBack.RET_SUCCEED for success, JCallBack.RET_XXX for fail</returns>
-		int onCandAppSel(int tryCnt, int appNum, com.jalrera.mposapi.model.EMV_CANDLIST[] apps);
+		int onCandAppSel(int tryCnt, int appNum, EMV_CANDLIST[] apps);
 
 		/// <summary>
 		/// onWaitAppSel
@@ -25,7 +27,7 @@ namespace com.jalrera.mposapi
 		/// <param name="appNum">the count of candiate list</param>
 		/// <param name="apps">candiate list</param>
 		/// <returns>JCallBack.RET_SUCCEED for success, JCallBack.RET_XXX for fail</returns>
-		int onWaitAppSel(int tryCnt, int appNum, com.jalrera.mposapi.model.EMV_APPLIST[] apps);
+		int onWaitAppSel(int tryCnt, int appNum, EMV_APPLIST[] apps);
 
 		/// <summary>
 		/// Input Amount.
