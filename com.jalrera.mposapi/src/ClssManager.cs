@@ -97,7 +97,7 @@ namespace com.jalrera.mposapi
                 if (respCode.code == 0)
                 {
                     // A length byte of 0 gives an empty string instead of an error.
-                    return System.Text.Encoding.ASCII.GetString(this.respBuffer, 1, (int)this.respBuffer[0]);
+                    return System.Text.Encoding.ASCII.GetString(this.respBuffer, 1, this.respBuffer[0]);
                 }
                 else
                 {
@@ -523,7 +523,7 @@ namespace com.jalrera.mposapi
                 }
                 if (respCode.code == 0)
                 {
-                    return System.Text.Encoding.ASCII.GetString(this.respBuffer, 1, (int)this.respBuffer[0]);
+                    return System.Text.Encoding.ASCII.GetString(this.respBuffer, 1, this.respBuffer[0]);
                 }
                 else
                 {
@@ -984,7 +984,7 @@ namespace com.jalrera.mposapi
                 }
                 if (respCode.code == 0)
                 {
-                    return (int)this.respBuffer[0];
+                    return this.respBuffer[0];
                 }
                 else
                 {
@@ -1008,7 +1008,7 @@ namespace com.jalrera.mposapi
                 }
                 if (respCode.code == 0)
                 {
-                    return System.Text.Encoding.ASCII.GetString(this.respBuffer, 1, (int)this.respBuffer[0]);
+                    return System.Text.Encoding.ASCII.GetString(this.respBuffer, 1, this.respBuffer[0]);
                 }
                 else
                 {
@@ -1029,7 +1029,7 @@ namespace com.jalrera.mposapi
                 }
                 if (respCode.code == 0)
                 {
-                    return System.Text.Encoding.ASCII.GetString(this.respBuffer, 1, (int)this.respBuffer[0]);
+                    return System.Text.Encoding.ASCII.GetString(this.respBuffer, 1, this.respBuffer[0]);
                 }
                 else
                 {
@@ -1138,7 +1138,7 @@ namespace com.jalrera.mposapi
                 }
                 if (respCode.code == 0)
                 {
-                    return (int)this.respBuffer[0];
+                    return this.respBuffer[0];
                 }
                 else
                 {
@@ -1491,7 +1491,7 @@ namespace com.jalrera.mposapi
                     if (respCode.code == 0)
                     {
                         // The first reply byte is the card status.
-                        return (int)this.respBuffer[0];
+                        return this.respBuffer[0];
                     }
                     else
                     {

@@ -13,32 +13,32 @@ namespace com.jalrera.mposapi
     {
 
         ///**½Ó´¥¿¨²Û**/  
-        public const byte ICC_SLOT_BIT_SLOT0 = (byte)(0);  //±í·¶0²Û   
-        public const byte ICC_SLOT_BIT_SLOT1 = (byte)(1);  //±í·¶1²Û	
-        public const byte ICC_SLOT_BIT_SLOT2 = (byte)(2);  //±í·¶2²Û   
-        public const byte ICC_SLOT_BIT_SLOT3 = (byte)(3);  //±í·¶3²Û   
-        public const byte ICC_SLOT_BIT_SLOT4 = (byte)(4);  //±í·¶4²Û   
-        public const byte ICC_SLOT_BIT_SLOT5 = (byte)(5);  //±í·¶5²Û   
-        public const byte ICC_SLOT_BIT_SLOT6 = (byte)(6);  //±í·¶6²Û   
-        public const byte ICC_SLOT_BIT_SLOT7 = (byte)(7);  //±í·¶7²Û
+        public const byte ICC_SLOT_BIT_SLOT0 = 0;  //±í·¶0²Û   
+        public const byte ICC_SLOT_BIT_SLOT1 = 1;  //±í·¶1²Û	
+        public const byte ICC_SLOT_BIT_SLOT2 = 2;  //±í·¶2²Û   
+        public const byte ICC_SLOT_BIT_SLOT3 = 3;  //±í·¶3²Û   
+        public const byte ICC_SLOT_BIT_SLOT4 = 4;  //±í·¶4²Û   
+        public const byte ICC_SLOT_BIT_SLOT5 = 5;  //±í·¶5²Û   
+        public const byte ICC_SLOT_BIT_SLOT6 = 6;  //±í·¶6²Û   
+        public const byte ICC_SLOT_BIT_SLOT7 = 7;  //±í·¶7²Û
 
         ///**¹©µçµçÑ¹**/ 
-        public const byte ICC_SLOT_BIT_1_8V = (byte)(0x08);   //1.8V   
-        public const byte ICC_SLOT_BIT_3V = (byte)(0x10);   //3V   
-        public const byte ICC_SLOT_BIT_5V = (byte)(0x18);   //5V
+        public const byte ICC_SLOT_BIT_1_8V = 0x08;   //1.8V   
+        public const byte ICC_SLOT_BIT_3V = 0x10;   //3V   
+        public const byte ICC_SLOT_BIT_5V = 0x18;   //5V
 
         ///**ÊÇ·ñ½øÐÐpps**/ 
-        public const byte ICC_SLOT_BIT_NO_PPS = (byte)(0x00);   //²»½øÐÐpps¹ý³Ì   
-        public const byte ICC_SLOT_BIT_PPS = (byte)(0x20);  //½øÐÐpps¹ý³Ì
+        public const byte ICC_SLOT_BIT_NO_PPS = 0x00;   //²»½øÐÐpps¹ý³Ì   
+        public const byte ICC_SLOT_BIT_PPS = 0x20;  //½øÐÐpps¹ý³Ì
 
         /// <summary>
         /// Speed, protocol and PPS bits share one byte with the slot number in bits 0-2 and the
         /// voltage in bits 3-4. OR them together, for example SLOT1|3V|PPS = 0x31.
         /// </summary>
-        public const byte ICC_SLOT_BIT_9600 = (byte)(0x00);   //0x00  ²»³¬9600²¨ÌØÂÊ½øÐÐÍ¨ÐÅ   
-        public const byte ICC_SLOT_BIT_38400 = (byte)(0x40);  //0x40  ÔÊÐí³¬9600²¨ÌØÂÊ¹¤×÷£¬×ÖÐý·ÇITS¿¨±ØÐëÉèÖÃÎª0
-        public const byte ICC_SLOT_BIT_EMV = (byte)(0x00);   //0x00  EMVÐ­Òé¹¦ÄÜ 
-        public const byte ICC_SLOT_BIT_ISO7816_3 = (byte)(0x80);  //0x80  7816-3Ð­Òé×ÖÐý¹¤×÷
+        public const byte ICC_SLOT_BIT_9600 = 0x00;   //0x00  ²»³¬9600²¨ÌØÂÊ½øÐÐÍ¨ÐÅ   
+        public const byte ICC_SLOT_BIT_38400 = 0x40;  //0x40  ÔÊÐí³¬9600²¨ÌØÂÊ¹¤×÷£¬×ÖÐý·ÇITS¿¨±ØÐëÉèÖÃÎª0
+        public const byte ICC_SLOT_BIT_EMV = 0x00;   //0x00  EMVÐ­Òé¹¦ÄÜ 
+        public const byte ICC_SLOT_BIT_ISO7816_3 = 0x80;  //0x80  7816-3Ð­Òé×ÖÐý¹¤×÷
 
         Proto proto;
 

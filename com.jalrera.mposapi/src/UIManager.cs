@@ -85,7 +85,7 @@ namespace com.jalrera.mposapi
 			}
 			if (rc.code == 0) {
 				// The reply is a length byte followed by that many encoded bytes.
-				return System.Text.Encoding.GetEncoding (this.encoding).GetString (rBuf, 1, (int)rBuf [0]);
+				return System.Text.Encoding.GetEncoding (this.encoding).GetString (rBuf, 1, rBuf [0]);
 			}
 			throw new UIException (rc.code);
 		}

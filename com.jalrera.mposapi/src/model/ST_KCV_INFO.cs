@@ -19,16 +19,16 @@ namespace com.jalrera.mposapi.model
 			if (this.iCheckMode == 0 || this.iCheckMode == 1 || this.iCheckMode == 2) {
 				if (this.iCheckMode > 0 || this.isForGetKcv) {
 					data [1] = (byte)(this.aucCheckBuf [0] + 1);
-					Array.Copy (this.aucCheckBuf, 0, data, 2, (int)data [1]);
+					Array.Copy (this.aucCheckBuf, 0, data, 2, data [1]);
 				}
 			} else {
 				// Other modes hold two length-prefixed fields back to back; for example lengths 4
 				// and 3 give 1 + 4 + 1 + 3 + 1 = 10 bytes.
-				int iBodLen2 = (int)this.aucCheckBuf [0];
-				int iCHNLen = (int)this.aucCheckBuf [1 + iBodLen2 + 1];
+				int iBodLen2 = this.aucCheckBuf [0];
+				int iCHNLen = this.aucCheckBuf [1 + iBodLen2 + 1];
 				int iTotalLen = 1 + iBodLen2 + 1 + iCHNLen + 1;
 				data [1] = (byte)iTotalLen;
-				Array.Copy (this.aucCheckBuf, 0, data, 2, (int)data [1]);
+				Array.Copy (this.aucCheckBuf, 0, data, 2, data [1]);
 			}
 			return data;
 		}

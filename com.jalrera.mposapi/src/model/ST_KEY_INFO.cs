@@ -25,7 +25,7 @@ namespace com.jalrera.mposapi.model
 			data [3] = this.ucDstKeyIdx;
 			data [4] = this.iDstKeyLen;
 			// Only iDstKeyLen bytes are copied; the rest stays zero, and a length above 24 throws.
-			Array.Copy (this.aucDstKeyValue, 0, data, 5, (int)this.iDstKeyLen);
+			Array.Copy (this.aucDstKeyValue, 0, data, 5, this.iDstKeyLen);
 			return data;
 		}
 		public void serialFromBuffer (byte[] bb)
@@ -36,7 +36,7 @@ namespace com.jalrera.mposapi.model
 			this.ucDstKeyIdx = bb [3];
 			this.iDstKeyLen = bb [4];
 			// bb must hold at least 5 + bb[4] bytes.
-			Array.Copy (bb, 5, this.aucDstKeyValue, 0, (int)bb [4]);
+			Array.Copy (bb, 5, this.aucDstKeyValue, 0, bb [4]);
 		}
 	}
 }
