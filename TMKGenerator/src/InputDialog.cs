@@ -64,7 +64,7 @@ namespace TMKGenerator
                 // Shows a live preview as soon as the 32nd character is typed, or why there is none.
                 try
                 {
-                    lblError.Text = "Key Check Value is " + GetKCVDES(ET.ToString());
+                    lblError.Text = "Key Check Value is " + GetKCVDES(ET);
                 }
                 catch (Exception ex)
                 {
@@ -82,11 +82,8 @@ namespace TMKGenerator
         /// </summary>
         public static string GetKCVDES(string _key)
         {
-            // get the key    
-            byte[] _KeyMaterial = hexTobyte(_key);
             // create a key check value plaintext (this is the ANSX.9.24-1998 standard of eight nulls)   
-            byte[] _InitVector = new byte[8];
-            byte[] _Input = _InitVector;
+            byte[] _Input = new byte[8];
             // create a triple-DES object   
             TripleDES _TripleDES = CreateDES(_key);
             // create a trip-DES encryptor from the key   
@@ -102,8 +99,7 @@ namespace TMKGenerator
                     // the encryptor and call CryptoStream.Clear, ensuring that both   
                     // the encryption and hashing are complete.   
                     _CryptoStream.FlushFinalBlock();
-                    string _KeyCheckValue = ByteArrayToString(msEncrypt.ToArray()).Remove(6);
-                    return _KeyCheckValue;
+                    return ByteArrayToString(msEncrypt.ToArray()).Remove(6);
                 }
             }
         }
@@ -127,11 +123,10 @@ namespace TMKGenerator
         }
         private static byte[] hexTobyte(string hex)
         {
-            var chars = hex;
-            var bytesCount = chars.Length;
+            var bytesCount = hex.Length;
             var bytes = new byte[bytesCount / 2];
             for (int i = 0; i < bytesCount; i += 2)
-                bytes[i / 2] = Convert.ToByte(chars.Substring(i, 2), 16);
+                bytes[i / 2] = Convert.ToByte(hex.Substring(i, 2), 16);
             return bytes;
         }
 

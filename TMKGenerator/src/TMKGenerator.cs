@@ -146,8 +146,7 @@ namespace TMKGenerator
             C3 = box.compInput;
             // The three-part key is (C1 XOR C2) XOR C3; the order of the XORs does not change the
             // result.
-            string temp = XORStrings(xorResult, C3);
-            string FinalKey = temp.ToUpper();
+            string FinalKey = XORStrings(xorResult, C3).ToUpper();
 
             if (rbtnTMK.Checked == true)
                 InjectTMK(FinalKey);
@@ -261,11 +260,10 @@ namespace TMKGenerator
         /// </summary>
         private byte[] hexTobyte(string hex)
         {
-            var chars = hex;
-            var bytesCount = chars.Length;
+            var bytesCount = hex.Length;
             var bytes = new byte[bytesCount / 2];
             for (int i = 0; i < bytesCount; i += 2)
-                bytes[i / 2] = Convert.ToByte(chars.Substring(i, 2), 16);
+                bytes[i / 2] = Convert.ToByte(hex.Substring(i, 2), 16);
             return bytes;
         }
 
@@ -360,17 +358,15 @@ namespace TMKGenerator
 
                 try
                 {
-                    var stkey = key;
+                    byte[] data = hexTobyte(key);
 
-                    byte[] data = hexTobyte(stkey);
+                    stkeyInfo.ucSrcKeyIdx = 0x0;
 
-                    stkeyInfo.ucSrcKeyIdx = (byte)0x0;
+                    stkeyInfo.ucDstKeyIdx = 0x01;
 
-                    stkeyInfo.ucDstKeyIdx = (byte)0x01;
+                    stkeyInfo.ucSrcKeyType = PedManager.PED_TMK;
 
-                    stkeyInfo.ucSrcKeyType = (byte)0x02;
-
-                    stkeyInfo.ucDstKeyType = (byte)0x02;
+                    stkeyInfo.ucDstKeyType = PedManager.PED_TMK;
 
                     stkeyInfo.iDstKeyLen = 16;
 
@@ -385,10 +381,10 @@ namespace TMKGenerator
                     //Checking the Key check value after loading
                     ST_KCV_INFO kcvInfo = new ST_KCV_INFO();
                     kcvInfo.iCheckMode = 0;
-                    kcvInfo.aucCheckBuf[0] = (byte)16;
+                    kcvInfo.aucCheckBuf[0] = 16;
                     // The type and index passed here must match ucDstKeyType and ucDstKeyIdx
                     // written above, or a different slot is checked.
-                    pedManager.pedGetKcv((byte)0x02, (byte)0x01, kcvInfo);
+                    pedManager.pedGetKcv(PedManager.PED_TMK, 0x01, kcvInfo);
 
                     // Only the first two bytes are shown, e.g. {0xAB, 0xCD, ...} -> "abcd",
                     // uppercased in the message.
@@ -420,16 +416,12 @@ namespace TMKGenerator
         /// </summary>
         private string byteTohex(byte[] KC)
         {
-            string hex = null;
-
             var sBuilder = new System.Text.StringBuilder(KC.Length * 2);
             for (int i = 0; i < 2; i++)
             {
                 sBuilder.AppendFormat("{0:x2}", KC[i]);
             }
-            hex = sBuilder.ToString();
-
-            return hex;
+            return sBuilder.ToString();
 
         }
 
@@ -441,7 +433,6 @@ namespace TMKGenerator
         {
             PedManager pedManager = new PedManager();
             BaseSystemManager sysManager = new BaseSystemManager();
-            UIManager uiManager = new UIManager();
 
             try
             {
@@ -472,17 +463,15 @@ namespace TMKGenerator
                     // Because the erase comes before the write, a failed write leaves the pad with
                     // no keys at all.
                     pedManager.pedErase();
-                    var stkey = key;
+                    byte[] data = hexTobyte(key);
 
-                    byte[] data = hexTobyte(stkey);
+                    stkeyInfo.ucSrcKeyIdx = 0x0;
 
-                    stkeyInfo.ucSrcKeyIdx = (byte)0x0;
+                    stkeyInfo.ucDstKeyIdx = 0x01;
 
-                    stkeyInfo.ucDstKeyIdx = (byte)0x01;
+                    stkeyInfo.ucSrcKeyType = PedManager.PED_TLK;
 
-                    stkeyInfo.ucSrcKeyType = (byte)0x01;
-
-                    stkeyInfo.ucDstKeyType = (byte)0x01;
+                    stkeyInfo.ucDstKeyType = PedManager.PED_TLK;
 
                     stkeyInfo.iDstKeyLen = 16;
 
@@ -496,8 +485,8 @@ namespace TMKGenerator
                     //Checking the Key check value after loading
                     ST_KCV_INFO kcvInfo = new ST_KCV_INFO();
                     kcvInfo.iCheckMode = 0;
-                    kcvInfo.aucCheckBuf[0] = (byte)16;
-                    pedManager.pedGetKcv((byte)0x01, (byte)0x01, kcvInfo);
+                    kcvInfo.aucCheckBuf[0] = 16;
+                    pedManager.pedGetKcv(PedManager.PED_TLK, 0x01, kcvInfo);
 
                     String kcvString = byteTohex(kcvInfo.aucCheckBuf);
 
