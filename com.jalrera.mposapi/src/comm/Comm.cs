@@ -197,11 +197,11 @@ namespace com.jalrera.mposapi.comm
                         throw;
                     }
                                        
-                    // A zero-byte read means the peer closed, reported as connection-reset (10054)
+                    // A zero-byte read means the peer closed, reported as a connection reset
                     // instead of looping forever.
                     if (recv == 0)
                     {
-                        throw new SocketException(10054);
+                        throw new SocketException((int)SocketError.ConnectionReset);
                     }
 
                     recvLen += recv;
@@ -224,7 +224,7 @@ namespace com.jalrera.mposapi.comm
                     
                     if (recv == 0)
                     {
-                        throw new SocketException(10054);
+                        throw new SocketException((int)SocketError.ConnectionReset);
                     }
 
                     recvLen += recv;
